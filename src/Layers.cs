@@ -360,7 +360,6 @@ public class Layers : MonoBehaviour {
     /// </summary>
     public void HandleOnAdLoaded(object sender, EventArgs args) {
         useOfflineAds = false;
-        offlineAds.HideBanner();
 
         if (hideOfflineAdsTime > Time.time) {
             offlineHided = false;
@@ -370,6 +369,8 @@ public class Layers : MonoBehaviour {
             if (bannerView != null) {
                 bannerView.Hide();
             }
+        } else {
+            offlineAds.HideBanner();
         }
         // The reserved space now follows the real banner height instead of the estimate.
         SetOffsetMin();

@@ -1,0 +1,5 @@
+public enum Player {
+    None,
+    Human,
+    AI
+}
