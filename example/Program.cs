@@ -61,7 +61,6 @@ public static class Program {
         picker.onValueChanged += layers.changeColor;
 
         layers.canvas = canvas.GetComponent<Canvas>();
-        layers.partsContainer = layers.gameObject;
         layers.tabViewController = tabView;
         layers.colorPicker = picker;
         layers.spriteTemplate = Make("Sprite", prefabs, typeof(Image)).GetComponent<Image>();
@@ -237,7 +236,7 @@ public static class Program {
         return null;
     }
 
-    /// <summary>Prints the active objects as a tree, with their sprite, colour, text, size and position.</summary>
+    /// <summary>Prints the active objects as a tree, with their sprite, colour, text, size and positions.</summary>
     private static void Show(Transform t, int depth) {
         if (!t.gameObject.activeSelf) {
             return;
@@ -257,6 +256,9 @@ public static class Program {
         }
         if (!rect.anchoredPosition.Equals(Vector2.zero)) {
             line += " at " + rect.anchoredPosition;
+        }
+        if (!t.position.Equals(new Vector3())) {
+            line += " position " + t.position;
         }
         Console.WriteLine(line);
         for (int i = 0; i < t.childCount; i++) {

@@ -21,7 +21,6 @@ namespace UnityEngine {
         }
 
         public static Color white => new Color (1, 1, 1, 1);
-        public static Color clear => new Color (0, 0, 0, 0);
 
         public static Color operator * (Color x, Color y) {
             return new Color (x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
@@ -59,6 +58,10 @@ namespace UnityEngine {
         public static Vector3 Lerp (Vector3 a, Vector3 b, float t) {
             t = Mathf.Clamp01 (t);
             return new Vector3 (a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
+        }
+
+        public override string ToString () {
+            return string.Format (CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
         }
     }
 
@@ -101,7 +104,7 @@ namespace UnityEngine {
         }
     }
 
-    public enum RuntimePlatform { LinuxEditor, LinuxPlayer, Android, IPhonePlayer }
+    public enum RuntimePlatform { LinuxPlayer, Android, IPhonePlayer }
 
     public enum SystemLanguage {
         Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,

@@ -200,11 +200,10 @@ namespace UnityEngine {
         }
     }
 
-    public class YieldInstruction { }
-    public class Coroutine : YieldInstruction { }
-    public class WaitForEndOfFrame : YieldInstruction { }
+    public class Coroutine { }
+    public class WaitForEndOfFrame { }
 
-    public class WaitForSeconds : YieldInstruction {
+    public class WaitForSeconds {
         internal float seconds;
 
         public WaitForSeconds (float seconds) {
