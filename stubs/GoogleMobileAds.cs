@@ -33,9 +33,7 @@ namespace GoogleMobileAds.Api {
         }
     }
 
-    public class AdFailedToLoadEventArgs : EventArgs {
-        public string Message;
-    }
+    public class AdFailedToLoadEventArgs : EventArgs { }
 
     public class BannerView {
         private AdPosition position;
@@ -49,7 +47,7 @@ namespace GoogleMobileAds.Api {
 
         public void LoadAd (AdRequest request) {
             Console.WriteLine ("[ads] banner requested at " + position + " " + request);
-            OnAdFailedToLoad?.Invoke (this, new AdFailedToLoadEventArgs { Message = "no ad server reachable" });
+            OnAdFailedToLoad?.Invoke (this, new AdFailedToLoadEventArgs ());
         }
 
         public void Show () {

@@ -245,7 +245,7 @@ namespace UnityEngine {
 
         /// <summary>Quits as the engine does: OnDestroy everywhere, then PlayerPrefs saved.</summary>
         public static void Quit () {
-            foreach (GameObject go in objects.Where (o => o.transform.parent == null).ToList ()) {
+            foreach (GameObject go in Roots ()) {
                 Destroy (go);
             }
             PlayerPrefs.Save ();
