@@ -2,6 +2,7 @@ using GoogleMobileAds.Api;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -93,7 +94,7 @@ public class Layers : MonoBehaviour {
                     String[] pn = words[i].Split (new char[] { ' ' });
                     if (pn.Length > 2) {
                         int[] array = new int[] { int.Parse (pn[1]), int.Parse (pn[2]), int.Parse (pn[3]) };
-                        paddings.Add (pn[0], array);
+                        paddings[pn[0]] = array;
                     }
                 }
             }
@@ -262,7 +263,7 @@ public class Layers : MonoBehaviour {
 
     private void RequestInterstitial() {
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
-            string adUnitId = ANDROIDinterstitialId;
+            string adUnitId = Application.platform == RuntimePlatform.IPhonePlayer ? IOSinterstitialId : ANDROIDinterstitialId;
             if (interstitial == null) {
                 interstitial = new InterstitialAd(adUnitId);
             }
@@ -328,7 +329,7 @@ public class Layers : MonoBehaviour {
         }
 
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
-            string adUnitId = ANDROIDbannerId;
+            string adUnitId = Application.platform == RuntimePlatform.IPhonePlayer ? IOSbannerId : ANDROIDbannerId;
             if (bannerView == null) {
                 // The banner is built once per orientation. LateUpdate destroys it on a resolution
                 // change so it is rebuilt with the new position.
@@ -646,6 +647,7 @@ public class Layers : MonoBehaviour {
 
 
         File.WriteAllBytes (path, bytes);
+        Destroy (tex);
     }
 
     void OnDestroy()  {
@@ -710,7 +712,7 @@ public class Layers : MonoBehaviour {
     }
 
     private string ColorToArray (Color c) {
-        return "[" + c.r + ", " + c.g + ", " + c.b + ", " + c.a + "]";
+        return string.Format (CultureInfo.InvariantCulture, "[{0}, {1}, {2}, {3}]", c.r, c.g, c.b, c.a);
     }
 
     public void UpdateProgress (float x) {
@@ -733,7 +735,7 @@ public class Layers : MonoBehaviour {
             } else {
                 result = result + ", ";
             }
-            result = result + i;
+            result = result + i.ToString (CultureInfo.InvariantCulture);
         }
         return result;
     }

@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Each object's name is its localisation key; the text goes to the object's own Text or, if it has
-/// none, to the first Text among its children.
+/// Each object's name is its localisation key; the text goes to the object's own Text and TextMesh or,
+/// if it has neither, to the first Text among its children.
 /// </summary>
 public class LocalizationUI : MonoBehaviour {
 
@@ -19,7 +19,7 @@ public class LocalizationUI : MonoBehaviour {
                 {
 					go.GetComponent<Text>().text = Local.getInstance().getText(go.name);
                 }
-                else
+                else if (go.GetComponent<TextMesh>() == null)
                 {
 					go.GetComponentInChildren<Text>().text = Local.getInstance().getText(go.name);
 

@@ -186,6 +186,8 @@ public class MemoryGameController : MonoBehaviour
         winner = Player.AI;
         time = 0;
         gameStarted = false;
+        selected = null;
+        selectedTimer = 0;
         var allImages = new List<Sprite>();
         var selectedImages = new List<Sprite>();
         allImages.AddRange(Sprites);

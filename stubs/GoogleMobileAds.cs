@@ -1,6 +1,6 @@
 // Stand-in for the Google Mobile Ads plugin (GoogleMobileAds.Api): the ad service is not rebuilt. No ad
 // server is reachable here, so every load reports failure through the failure event and an interstitial
-// is never loaded; each request and each show or hide is printed.
+// is never loaded; each ad unit, request and show or hide is printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,6 +43,7 @@ namespace GoogleMobileAds.Api {
 
         public BannerView (string adUnitId, AdSize size, AdPosition position) {
             this.position = position;
+            Console.WriteLine ("[ads] banner unit " + adUnitId);
         }
 
         public void LoadAd (AdRequest request) {
@@ -66,7 +67,9 @@ namespace GoogleMobileAds.Api {
     }
 
     public class InterstitialAd {
-        public InterstitialAd (string adUnitId) { }
+        public InterstitialAd (string adUnitId) {
+            Console.WriteLine ("[ads] interstitial unit " + adUnitId);
+        }
 
         public void LoadAd (AdRequest request) {
             Console.WriteLine ("[ads] interstitial requested " + request);

@@ -25,8 +25,12 @@ namespace UnityEngine {
             return (T) (Object) clone;
         }
 
+        /// <summary>Destroys a game object or a component's object; an asset such as a texture is left to
+        /// the garbage collector.</summary>
         public static void Destroy (Object o) {
-            Engine.Destroy ((o as GameObject) ?? ((Component) o).gameObject);
+            if (o is GameObject || o is Component) {
+                Engine.Destroy ((o as GameObject) ?? ((Component) o).gameObject);
+            }
         }
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -124,14 +125,15 @@ public class JobTests : Scene {
     [Fact]
     public void LoadBringsBackPartsColoursAndTheOwnPhoto() {
         Start();
+        CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
         File.WriteAllBytes(Path.Combine(data, "photo.png"), new Texture2D(3, 2).EncodeToPNG());
-        Do("pick " + Path.Combine(data, "photo.png"), "click cell_0", "click tab_3", "click cell_1", "click tab_4", "color 0 1 0", "Layers.SaveAvatar mine");
+        Do("pick " + Path.Combine(data, "photo.png"), "click cell_0", "click tab_3", "click cell_1", "click tab_4", "color 0 0.5 0", "Layers.SaveAvatar mine");
         Do("Layers.ResetAvatar", "click tab_5", "click cell_0", "Layers.LoadAvatar true mine");
 
         Assert.Equal(new[] { int.MinValue }, Parts("background"));
         Assert.Equal("mine_bg", layers.layersDictionary["background"].GetCustomImage().texture.name);
         Assert.Equal(new[] { 1 }, Parts("hair"));
-        Assert.Equal(new Color(0, 1, 0), layers.layersDictionary["hair"].GetChild(1).GetImage().color);
+        Assert.Equal(new Color(0, 0.5f, 0), layers.layersDictionary["hair"].GetChild(1).GetImage().color);
         Assert.Empty(Parts("accessory"));
         Assert.Contains("[toast] Avatar loaded", Output);
     }
@@ -206,7 +208,10 @@ public class JobTests : Scene {
         Assert.True(Shown("GDPRButton"));
         Assert.DoesNotContain("[ads]", Output);
 
+        Application.platform = RuntimePlatform.IPhonePlayer;
         Do("click yes");
+        Assert.Contains("[ads] banner unit YOUR_IOS_BANNER_AD_UNIT_ID", Output);
+        Assert.Contains("[ads] interstitial unit YOUR_IOS_INTERSTITIAL_AD_UNIT_ID", Output);
         Assert.Equal(0, PlayerPrefs.GetInt("NPA", -1));
         Assert.False(Shown("GDPRPanel"));
         Assert.True(Shown("NextPanel"));
@@ -224,6 +229,11 @@ public class JobTests : Scene {
         Assert.Equal("Yes", Object("yes").GetComponent<Text>().text);
         Assert.Equal("Win the memory game to unlock the next part", Object("unlockquestion").GetComponent<Text>().text);
         Assert.Equal("nosuchkey", Local.getInstance().getText("nosuchkey"));
+        GameObject mesh = new GameObject("yes", typeof(TextMesh)), label = new GameObject("no", typeof(Text));
+        new GameObject("Texts", typeof(LocalizationUI)).GetComponent<LocalizationUI>().goArray = new[] { mesh, label };
+        Do("wait 0.1");
+        Assert.Equal("Yes", mesh.GetComponent<TextMesh>().text);
+        Assert.Equal("No", label.GetComponent<Text>().text);
 
         Do("LocalizationUI.generateKeys");
         DirectoryInfo repo = new DirectoryInfo(AppContext.BaseDirectory);

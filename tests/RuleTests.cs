@@ -88,12 +88,15 @@ public class RuleTests : Scene {
         Assert.InRange(int.Parse(Object("Timer").GetComponent<Text>().text), 35, 37);
 
         int asked = Count("[ads] interstitial requested");
-        Do("wait 37");
+        Do("wait 34", "click card_0", "wait 3");
         Assert.Equal("0", Object("Timer").GetComponent<Text>().text);
         Assert.Equal(2, PlayerPrefs.GetInt("unlocks-accessory", 0));
         Assert.Contains("[toast] Time is up: no part unlocked this time", Output);
         Assert.Equal(asked + 1, Count("[ads] interstitial requested"));
         Assert.False(Shown("MemoryGameController"));
         Assert.True(Shown("UnlockPanel"));
+
+        Do("click play", "wait 6", "click card_0", "wait 0.2");
+        Assert.True(cards[0].Image.gameObject.activeSelf);
     }
 }
