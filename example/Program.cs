@@ -34,8 +34,6 @@ public static class Program {
         Screen.width = 1080;
         Screen.height = 1920;
         Screen.dpi = 480;
-        // A new start of the app: no static state is left from an earlier scene.
-        Layers.paddings.Clear();
 
         GameObject scene = new GameObject("Scene");
         scene.SetActive(false);
