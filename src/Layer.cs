@@ -573,12 +573,9 @@ public class Layer {
         SetColor(tag, Color.white);
     }
 
-    /// <summary>
-    /// The argument is a part id, not the layer's z order.
-    /// </summary>
-    public bool IsSelected(int z)
+    public bool IsSelected(int num)
     {
-        return currentParts.Contains(z);
+        return currentParts.Contains(num);
     }
 
     public int CurrentSelected()

@@ -22,7 +22,7 @@ public class Layers : MonoBehaviour {
 
     public Dictionary<string, Layer> layersDictionary = new Dictionary<string, Layer>();
 
-    public Dictionary<string, Sprite> previewsDictonary = new Dictionary<string, Sprite>();
+    public Dictionary<string, Sprite> previewsDictionary = new Dictionary<string, Sprite>();
 
     public GameObject partsContainer;
 
@@ -134,7 +134,7 @@ public class Layers : MonoBehaviour {
                     if (sprite != null) {
                         previews.Add((Sprite)sprite);
                         root.AddPart ();
-                        previewsDictonary.Add (root.GetTitle () + "_" + i, (Sprite)sprite);
+                        previewsDictionary.Add (root.GetTitle () + "_" + i, (Sprite)sprite);
                     } else {
                         // Pushes the counter past the bound to leave the loop at the first missing
                         // sprite.
@@ -145,17 +145,17 @@ public class Layers : MonoBehaviour {
                 // The unlock count is kept per layer title. A stored 0 means first run, which
                 // unlocks half the parts (7 previews give 3). A stored count below the number of
                 // previews means parts were added since and flags new content.
-                string uckey = "unlocks-" + title;
-                int uc = PlayerPrefs.GetInt (uckey, 0);
-                if (uc == 0) {
-                    uc = previews.Count / 2;
-                    PlayerPrefs.SetInt (uckey, uc);
+                string unlockKey = "unlocks-" + title;
+                int unlocked = PlayerPrefs.GetInt (unlockKey, 0);
+                if (unlocked == 0) {
+                    unlocked = previews.Count / 2;
+                    PlayerPrefs.SetInt (unlockKey, unlocked);
                     HasNewContent = 0;
-                } else if (uc < previews.Count) {
+                } else if (unlocked < previews.Count) {
                     HasNewContent = 1;
                 }
                 root.SetImagesCount (previews.Count);
-                root.SetUnlockedImagesCount (uc);
+                root.SetUnlockedImagesCount (unlocked);
 
                 tabViewController.SetCellClickEvent (ChangePart);
                 tabViewController.SetSelectedFunction (IsSelectedPart);
@@ -180,9 +180,9 @@ public class Layers : MonoBehaviour {
                 // When a part has child nodes, only the children become drawable layers and
                 // inherit nullable and multiselect from it. A part without children is drawn
                 // itself.
-                bool dm = false;
+                bool hasChildren = false;
                 foreach (XmlNode childpart in part.ChildNodes) {
-                    dm = true;
+                    hasChildren = true;
                     Layer child = this.ParseLayer (childpart);
                     if (root.isNullable () || root.isMultiselect ()) {
                         child.setNullable (true);
@@ -193,7 +193,7 @@ public class Layers : MonoBehaviour {
                     root.AddChild (child);
                     loadedParts.Add (child);
                 }
-                if (!dm) {
+                if (!hasChildren) {
                     loadedParts.Add (root);
                 }
             }
@@ -208,11 +208,11 @@ public class Layers : MonoBehaviour {
             // Only leaf layers get a container. Parents draw through their children.
             if (part.GetChildsCount () <= 0) {
                 string title = part.GetTitle ();
-                GameObject Container = Instantiate(containerTemplate);
-                Container.name = title;
-                Container.transform.SetParent (this.transform, false);
+                GameObject container = Instantiate(containerTemplate);
+                container.name = title;
+                container.transform.SetParent (this.transform, false);
 
-                part.SetContainer (Container);
+                part.SetContainer (container);
             }
             // Layers that may not be empty start on part 0 so the first avatar is complete before
             // any autosave is applied.
@@ -472,21 +472,21 @@ public class Layers : MonoBehaviour {
         }
     }
 
-    public void ChangePart (int z) {
-        string uckey = "unlocks-" + currentLayer.GetTitle();
-        int uc = PlayerPrefs.GetInt(uckey, 0);
+    public void ChangePart (int index) {
+        string unlockKey = "unlocks-" + currentLayer.GetTitle();
+        int unlocked = PlayerPrefs.GetInt(unlockKey, 0);
         // On the background tab, cell 0 opens the photo picker and the other cells move down by
         // one to their part index. Indices at or beyond the unlock count open the unlock panel
         // instead of selecting.
-        if (currentLayer.GetTitle().Equals("background") && z == 0) {
+        if (currentLayer.GetTitle().Equals("background") && index == 0) {
             NPBinding.UI.SetPopoverPointAtLastTouchPosition();
             NPBinding.MediaLibrary.PickImage(eImageSource.BOTH, 1f, CustomBackgroundSelected);
         } else {
             if (currentLayer.GetTitle().Equals("background")) {
-                z--;
+                index--;
             }
-            if (z < uc) {
-                currentLayer.SetPart(z);
+            if (index < unlocked) {
+                currentLayer.SetPart(index);
             } else {
                 UnlockPanel.SetActive(true);
             }
@@ -752,16 +752,16 @@ public class Layers : MonoBehaviour {
     /// Mirrors the background index shift: cell 0 is the custom image (int.MinValue), and cell n is
     /// part n - 1.
     /// </summary>
-    public bool IsSelectedPart (int z) {
+    public bool IsSelectedPart (int index) {
         if (currentLayer != null) {
             if (currentLayer.GetTitle().Equals("background")) {
-                if (z == 0) {
+                if (index == 0) {
                     return currentLayer.IsSelected(int.MinValue);
                 } else {
-                    return currentLayer.IsSelected(z - 1);
+                    return currentLayer.IsSelected(index - 1);
                 }
             } else {
-                return currentLayer.IsSelected(z);
+                return currentLayer.IsSelected(index);
             }
         } else {
             return false;

@@ -21,7 +21,7 @@ public class MemoryGameController : MonoBehaviour
     MemoryGameCard selected;
     float selectedTimer = 0;
 
-    int presentsGatcha = 0;
+    int missedPairs = 0;
 
     Player winner = Player.None;
     float partTime = 40.0f;
@@ -30,10 +30,10 @@ public class MemoryGameController : MonoBehaviour
         for (var i = 0; i < GameField.Length; i++)
         {
             // Copies the loop index so each listener gets its own card index.
-            var a = i;
+            var card = i;
             GameField[i].Button.onClick.AddListener(() =>
             {
-                OnCardClick(a);
+                OnCardClick(card);
             });
         }
     }
@@ -96,7 +96,7 @@ public class MemoryGameController : MonoBehaviour
     {
         // Keeps the first card of the pair, because the selection timer can clear selected during
         // the 0.1 s wait.
-        var selectedCash = selected;
+        var firstCard = selected;
         var tapped = GameField[field];
         if (selected == null)
         {
@@ -109,11 +109,11 @@ public class MemoryGameController : MonoBehaviour
             tapped.Show();
             yield return new WaitForSeconds(0.1f);
             // Tapping the same card twice counts as a miss.
-            if (selectedCash != tapped && selectedCash.Image.sprite == tapped.Image.sprite)
+            if (firstCard != tapped && firstCard.Image.sprite == tapped.Image.sprite)
             {
                 // Matched cards are deactivated, and TestEnd counts inactive cards to detect a
                 // cleared field.
-                selectedCash.gameObject.SetActive(false);
+                firstCard.gameObject.SetActive(false);
                 tapped.gameObject.SetActive(false);
                 selected = null;
                 selectedTimer = 0;
@@ -121,9 +121,8 @@ public class MemoryGameController : MonoBehaviour
             else
             {
                 tapped.Hide();
-                selectedCash.Hide();
-                // Counts mismatched pairs.
-                presentsGatcha += 1;
+                firstCard.Hide();
+                missedPairs += 1;
                 selected = null;
             }
         }
@@ -207,13 +206,13 @@ public class MemoryGameController : MonoBehaviour
         allImages.AddRange(selectedImages);
         // Each element gets one random key in 0..Count-1, which gives a rough shuffle.
         var randomImages = allImages.OrderBy(x => Random.Range(0, allImages.Count));
-        var shuf = 0;
-        foreach(var i in randomImages)
+        var index = 0;
+        foreach(var image in randomImages)
         {
-            GameField[shuf].Image.sprite = i;
-            GameField[shuf].gameObject.SetActive(true);
-            GameField[shuf].Hide();
-            shuf++;
+            GameField[index].Image.sprite = image;
+            GameField[index].gameObject.SetActive(true);
+            GameField[index].Hide();
+            index++;
         }
         // Preview: every card is shown, held for 4 s, then hidden. gameStarted is false until this
         // finishes, so clicks are ignored and the clock does not run.

@@ -10,8 +10,8 @@ public class UnlockController : MonoBehaviour {
 
     public void OnSuccessUnlock() {
         Layer layer = Layers.layersDictionary[Layers.tabViewController.GetCurrentTab().GetTitle()];
-        string uckey = "unlocks-" + layer.GetTitle();
-        PlayerPrefs.SetInt(uckey, Math.Min(PlayerPrefs.GetInt(uckey, 0) + 1, layer.Size()));
+        string unlockKey = "unlocks-" + layer.GetTitle();
+        PlayerPrefs.SetInt(unlockKey, Math.Min(PlayerPrefs.GetInt(unlockKey, 0) + 1, layer.Size()));
         Layers.tabViewController.tableViewController.Reload();
         Layers.UnlockPanel.SetActive(false);
         NPBinding.UI.ShowToast(Local.getInstance().getText(Keys.partunlocked), eToastMessageLength.LONG);
