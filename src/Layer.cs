@@ -97,7 +97,7 @@ public class Layer {
                 images.Remove(image);
                 imagesLinks.Remove(oldId);
 
-                image.sprite = LoadSprite(id);
+                image.sprite = sprite;
                 image.SetNativeSize();
                 // Entries 1 and 2 of the padding are the x and y offsets, applied negated: [_, 10,
                 // 20] gives (-10, -20).
@@ -153,7 +153,6 @@ public class Layer {
             imagesLinks.Add(num, image);
 
             image.enabled = true;
-            image.sprite = sprite;
             image.SetNativeSize();
             image.rectTransform.anchoredPosition = new Vector2(-Layers.paddings[title + "_" + num][1], -Layers.paddings[title + "_" + num][2]);
         }
@@ -352,14 +351,10 @@ public class Layer {
     /// </summary>
     public void SetPart(int num)
     {
-        bool isSelect = false;
-
         if (nullable)
         {
             if (currentParts.Contains(num))
             {
-                isSelect = true;
-
                 currentParts.Remove(num);
                 // For a parent this forwards the same number, so a child holding that part toggles
                 // it off as well.
@@ -371,7 +366,6 @@ public class Layer {
                 {
                     if (currentParts.Count < 4)
                     {
-                        isSelect = true;
                         if (num >= 0)
                         {
                             currentParts.Add(num);
@@ -470,10 +464,7 @@ public class Layer {
     {
         // The path is relative to a Resources folder; a missing asset gives null.
         var path = "images/" + title + "_" + num;
-        var sprite = Resources.Load("images/" + title + "_" + num, typeof(Sprite)) as Sprite;
-
-
-        return sprite;
+        return Resources.Load(path, typeof(Sprite)) as Sprite;
     }
 
     public void SetUnlockedImagesCount(int count)
@@ -491,8 +482,7 @@ public class Layer {
     /// </summary>
     public void UnlockAll()
     {
-        var _key = "unlocks-" + title;
-        PlayerPrefs.SetInt(_key, imagesCount);
+        PlayerPrefs.SetInt("unlocks-" + title, imagesCount);
     }
 
     /// <summary>

@@ -107,12 +107,6 @@ public class Layers : MonoBehaviour {
         tabViewTransform = tabViewController.GetComponent<RectTransform>();
         TransformProgressBar = ProgressBar.GetComponent<RectTransform>();
 
-        float small = Screen.width;
-        float big = Screen.height;
-        if (Screen.width > Screen.height) {
-            small = Screen.height;
-            big = Screen.width;
-        }
         XmlDocument doc = new XmlDocument ();
 
         TextAsset txt = (TextAsset) Resources.Load ("xml/avatar", typeof (TextAsset));
@@ -130,11 +124,11 @@ public class Layers : MonoBehaviour {
                 // ends the scan, so a gap hides every later image. The count found becomes the
                 // layer's part count, capped at 1000.
                 for (int i = 0; i < 1000; i++) {
-                    UnityEngine.Object sprite = Resources.Load("p/" + title + "_" + i, typeof(Sprite));
+                    Sprite sprite = Resources.Load("p/" + title + "_" + i, typeof(Sprite)) as Sprite;
                     if (sprite != null) {
-                        previews.Add((Sprite)sprite);
+                        previews.Add(sprite);
                         root.AddPart ();
-                        previewsDictionary.Add (root.GetTitle () + "_" + i, (Sprite)sprite);
+                        previewsDictionary.Add (root.GetTitle () + "_" + i, sprite);
                     } else {
                         // Pushes the counter past the bound to leave the loop at the first missing
                         // sprite.
@@ -313,7 +307,7 @@ public class Layers : MonoBehaviour {
         if (small <= 400 * Mathf.RoundToInt(Screen.dpi/160)) {
             height = 32 * Mathf.RoundToInt(Screen.dpi / 160);
         } else if (small <= 720 * Mathf.RoundToInt(Screen.dpi/160)) {
-            height = 50 * Mathf.RoundToInt(Screen.dpi / 160); ;
+            height = 50 * Mathf.RoundToInt(Screen.dpi / 160);
         } else {
             height = 90 * Mathf.RoundToInt(Screen.dpi / 160);
         }
@@ -507,7 +501,6 @@ public class Layers : MonoBehaviour {
                 } else {
                     layer.ChangeVisible (false);
                 }
-                layer.Size ();
             } else {
                 layer.ChangeVisible (true);
             }
@@ -670,8 +663,7 @@ public class Layers : MonoBehaviour {
                     sb.AppendLine (line);
                 }
             }
-            string jsonString = sb.ToString ();
-            SimpleJSON.JSONNode json = SimpleJSON.JSON.Parse (jsonString);
+            SimpleJSON.JSONNode json = SimpleJSON.JSON.Parse (sb.ToString ());
             foreach (SimpleJSON.JSONNode part in json["parts"].Children) {
                 if (layersDictionary.ContainsKey ((string)part["title"])) {
                     SimpleJSON.JSONArray pn = part["parts"].AsArray;
