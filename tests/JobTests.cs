@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -124,8 +123,7 @@ public class JobTests : Scene {
 
     [Fact]
     public void LoadBringsBackPartsColoursAndTheOwnPhoto() {
-        Start();
-        CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+        Start("sv-SE");
         File.WriteAllBytes(Path.Combine(data, "photo.png"), new Texture2D(3, 2).EncodeToPNG());
         Do("pick " + Path.Combine(data, "photo.png"), "click cell_0", "click tab_3", "click cell_1", "click tab_4", "color 0 0.5 0", "Layers.SaveAvatar mine");
         Do("Layers.ResetAvatar", "click tab_5", "click cell_0", "Layers.LoadAvatar true mine");
